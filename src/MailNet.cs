@@ -52,7 +52,7 @@ namespace GalneTo.RS.SendMailNet
                 }
 
                 enviar.Subject = str_Asunto;
-                enviar.Body = str_Contenido.Replace("\n", "<br/>").Replace("\r", "<br/>"); 
+                enviar.Body = str_Contenido.Replace("\r\n", "<br/>").Replace("\n", "<br/>").Replace("\r", "<br/>"); 
                
                 if (str_Adjunto.Length > 0)
                 {
@@ -77,6 +77,8 @@ namespace GalneTo.RS.SendMailNet
                 // fails.
                 enviar.Dispose();
                 enviar = null;
+                // Disposing the client closes its connection to the server.
+                smtp.Dispose();
                 smtp = null;
             }
 
@@ -118,9 +120,8 @@ namespace GalneTo.RS.SendMailNet
                 }
 
                 enviar.Subject = str_Asunto;
-                // A CRLF becomes two breaks: "a\r\nb" turns into "a<br/><br/>b", since "\n" is
-                // replaced first and the "\r" left behind is replaced next.
-                enviar.Body = str_Contenido.Replace("\n", "<br/>").Replace("\r", "<br/>");
+                // A CRLF becomes one break, as does a lone "\n" or "\r".
+                enviar.Body = str_Contenido.Replace("\r\n", "<br/>").Replace("\n", "<br/>").Replace("\r", "<br/>");
 
                 if (str_Adjunto.Length > 0)
                 {
@@ -164,6 +165,7 @@ namespace GalneTo.RS.SendMailNet
             {
                 enviar.Dispose();
                 enviar = null;
+                smtp.Dispose();
                 smtp = null;
             }
             return retorno;
